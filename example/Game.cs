@@ -131,6 +131,7 @@ public static partial class Game
     {
         null => "null",
         string s => s,
+        UnityEngine.Object o => o.ToString(),
         IEnumerable list => "[" + string.Join(", ", list.Cast<object>().Select(Value)) + "]",
         _ when v.GetType().Name.StartsWith("NetworkVariable") => Value(v.GetType().GetProperty("Value").GetValue(v)),
         _ => v.ToString(),

@@ -571,8 +571,8 @@ public class CarController : MonoBehaviour
         // UI display health
         healthTxt.SetText((Mathf.RoundToInt(health)).ToString());
 
-        // Die
-        if (Mathf.RoundToInt(health) <= 0)
+        // Die; once dead the car stays dead while time runs down, even as it heals
+        if (Mathf.RoundToInt(health) <= 0 || !isAlive)
         {
             // Stop moving
             isAlive = false;

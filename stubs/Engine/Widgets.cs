@@ -137,6 +137,7 @@ namespace UnityEngine
             readonly ParticleSystem system;
             internal MainModule(ParticleSystem system) { this.system = system; }
             public MinMaxGradient startColor { get => system.color; set => system.color = value.color; }
+            public override string ToString() => "startColor " + system.color;
         }
 
         public struct MinMaxGradient
