@@ -55,11 +55,12 @@ public abstract class HostTest : IDisposable
         Run("type username player", "type password secret", "click loginButton", "wait 0.2");
     }
 
-    /// <summary>Signs in and starts a single-player round on the first map.</summary>
+    /// <summary>Signs in and starts a single-player round on the first map, the car moved to the middle.</summary>
     protected void StartRound(int opponents = 0)
     {
         SignIn();
         Run($"set opponents {opponents}", "click singleStart", "wait 0.1");
+        Find("car_own").transform.position = new Vector3(0, 0.45f, 0);
     }
 
     public void Dispose()
