@@ -58,10 +58,11 @@ public static partial class Game
                     Host.Frame();
                     break;
                 case "hold":
-                    var more = parts[2].Split(' ');
-                    Controls.Set(parts[1], float.Parse(more[0], CultureInfo.InvariantCulture));
-                    Host.Run(float.Parse(more[1], CultureInfo.InvariantCulture));
-                    Controls.Set(parts[1], 0);
+                    // hold ACTION VALUE [ACTION VALUE ...] SECONDS
+                    var held = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    for (int i = 1; i + 1 < held.Length; i += 2) Controls.Set(held[i], float.Parse(held[i + 1], CultureInfo.InvariantCulture));
+                    Host.Run(float.Parse(held[^1], CultureInfo.InvariantCulture));
+                    for (int i = 1; i + 1 < held.Length; i += 2) Controls.Set(held[i], 0);
                     break;
                 case "press":
                     Controls.Set(parts[1], 1, true);
@@ -87,7 +88,7 @@ public static partial class Game
                     Host.quit = true;
                     break;
                 default:
-                    Console.WriteLine("Commands: click NAME, type NAME TEXT, set NAME VALUE, hold ACTION VALUE SECONDS, press ACTION, key KEY, wait SECONDS, show, inspect NAME, gizmos, quit");
+                    Console.WriteLine("Commands: click NAME, type NAME TEXT, set NAME VALUE, hold ACTION VALUE [ACTION VALUE ...] SECONDS, press ACTION, key KEY, wait SECONDS, show, inspect NAME, gizmos, quit");
                     break;
             }
         }

@@ -116,8 +116,6 @@ public class CombatTests : HostTest
     public void AirplaneLiftsTheCarWithBoostHeldForThirtySecondsOnce()
     {
         StartRound();
-        Car.GetComponent<PowerUps>()._airplane_ = true;
-        Run("wait 0.04");
         Assert.True(Get<Button>("powerupAirplane").interactable);
         float y = Car.transform.position.y;
         Run("click powerupAirplane", "wait 1");

@@ -104,9 +104,7 @@ public class RoundTests : HostTest
         float yaw = camera.eulerAngles.y;
         Run("hold LookX 1 0.5");
         Assert.Equal(yaw, camera.eulerAngles.y, 1);
-        Game.Controls.Set("LookActivate", 1);
-        Run("hold LookX 1 1");
-        Game.Controls.Set("LookActivate", 0);
+        Run("hold LookActivate 1 LookX 1 1");
         Assert.NotEqual(yaw, camera.eulerAngles.y, 1);
         Run("hold LookScroll -1 2");
         Assert.Equal(15f, orbit.distance);

@@ -76,9 +76,8 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public Vector3 angularVelocity;
+        internal Vector3 angularVelocity;
         public float mass = 1;
-        public float drag;
         public float angularDrag = 0.05f;
         public bool useGravity = true;
         public bool isKinematic;
@@ -121,7 +120,6 @@ namespace UnityEngine
                 velocity -= transform.right * (Vector3.Dot(velocity, transform.right) * 0.5f);
                 transform.rotation = Quaternion.AngleAxis(turn / wheels.Count * 2 * dt * Mathf.Rad2Deg, Vector3.up) * transform.rotation;
             }
-            velocity *= 1 / (1 + drag * dt);
             if (freezeRotation) angularVelocity = Vector3.zero;
             angularVelocity *= 1 / (1 + angularDrag * dt);
             if (angularVelocity.magnitude > 0)
