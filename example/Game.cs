@@ -113,7 +113,7 @@ public static partial class Game
     /// <summary>An object's state and its components' public values.</summary>
     public static string Inspect(GameObject go)
     {
-        var text = $"{go.name} active={go.activeSelf} tag={go.tag} position={go.transform.position} rotation={go.transform.eulerAngles}";
+        var text = $"{go.name} active={go.activeSelf} tag={go.tag} position={go.transform.position} rotation={go.transform.eulerAngles} children={Value(go.transform.Cast<Transform>().Select(t => t.name))}";
         foreach (var c in go.GetComponents<Component>())
         {
             text += "\n  " + c.GetType().Name;

@@ -97,7 +97,7 @@ public class RoundTests : HostTest
     public void CameraFollowsTurnsZoomsAndPullsIn()
     {
         StartRound();
-        var orbit = Get<rotateCameraController>("Main Camera");
+        var orbit = Get<rotateCameraController>("camera");
         Run("wait 1");
         Transform camera = orbit.transform;
         Assert.Equal(5f, Vector3.Distance(camera.position, Car.transform.position), 1);
@@ -140,7 +140,7 @@ public class RoundTests : HostTest
         Assert.Equal(1, Get<UnityEngine.UI.RawImage>("tagAvatar").texture.width);
         Assert.Equal(Car.transform.position.x, tag.transform.position.x, 2);
         Assert.Equal(Car.transform.position.y + 0.95f, tag.transform.position.y, 2);
-        Vector3 toCamera = (Find("Main Camera").transform.position - tag.transform.position).normalized;
+        Vector3 toCamera = (Find("camera").transform.position - tag.transform.position).normalized;
         Assert.Equal(1f, Vector3.Dot(tag.transform.forward, toCamera), 2);
     }
 
@@ -182,7 +182,7 @@ public class RoundTests : HostTest
         Assert.Equal(50.25f, Controller.health, 2);
         Assert.Equal("50", Get<TextMeshProUGUI>("healthTxt").text);
         Assert.Equal(336.93f * Controller.health / 100, Find("healthBar").GetComponent<RectTransform>().sizeDelta.x, 1);
-        var vignette = Find("Main Camera").GetComponent<PostProcessVolume>().profile.settings.OfType<Vignette>().Single();
+        var vignette = Find("camera").GetComponent<PostProcessVolume>().profile.settings.OfType<Vignette>().Single();
         Assert.Equal(0.75f * (1 - Controller.health / 100), vignette.intensity.value, 2);
         Assert.Equal(1 - Controller.health / 100, Alpha(Controller.damageSmoke), 2);
         Car.transform.position = new Vector3(0, -20, 0);
