@@ -68,5 +68,6 @@ public abstract class HostTest : IDisposable
         Console.SetOut(console);
         portal.Stop();
         Directory.SetCurrentDirectory(Path.GetTempPath());
+        Directory.Delete(Folder, true);
     }
 }
