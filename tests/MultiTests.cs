@@ -95,7 +95,7 @@ public class MultiTests : HostTest
         Assert.Equal(2, rockets.Length);
         Assert.All(rockets, r => Assert.Equal(cc.rb.velocity, r.GetComponent<Rigidbody>().velocity));
         Run("press Jump");
-        Assert.Single(GameObject.FindObjectsOfType<ParticleSystem>().Where(p => p.name == "JumpEffect(Clone)"));
+        Assert.Single(GameObject.FindObjectsOfType<ParticleSystem>(), p => p.name == "JumpEffect(Clone)");
         Run("hold Boost 1 0.5");
         Assert.Equal(syncer.boostAlpha.Value, cc.boostFire[0].main.startColor.color.a, 2);
         syncer.boostAlpha.Value = 0.7f;
@@ -107,6 +107,19 @@ public class MultiTests : HostTest
         Run("wait 0.02");
         Assert.True(cc.leftTrailRenderer.GetComponent<TrailRenderer>().emitting);
         Assert.False(cc.rightTrailRenderer.GetComponent<TrailRenderer>().emitting);
+    }
+
+    [Fact]
+    public void ABlastInAMultiRoundSparesTheShootersOwnCar()
+    {
+        Join();
+        Car.transform.rotation = Quaternion.identity;
+        var opponent = Spawner.opponentsAlive[0].GetComponentsInChildren<OpponentController>().Single();
+        opponent.transform.position = Car.transform.position + new Vector3(5, 0, -4);
+        Run("press Shoot", "wait 0.2");
+        Assert.False(opponent.isAlive);
+        Assert.Equal(100, Car.GetComponent<CarController>().health);
+        Assert.Equal(5, Car.GetComponent<CarController>().coins);
     }
 
     [Fact]
