@@ -76,7 +76,7 @@ namespace UnityEngine
 
         // Values are copied as Unity serializes them: references into the copied hierarchy point at
         // the copy, lists and events are the copy's own.
-        internal static object CloneValue(object value, Dictionary<Object, Object> map)
+        static object CloneValue(object value, Dictionary<Object, Object> map)
         {
             switch (value)
             {
@@ -135,7 +135,6 @@ namespace UnityEngine
                 inScene = true;
                 Host.objects.Add(this);
             }
-            foreach (var type in components.Where(t => t != typeof(RectTransform) && t != typeof(Transform))) AddComponent(type);
         }
 
         public Transform transform => (Transform)components[0];
@@ -236,7 +235,7 @@ namespace UnityEngine
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value.x, value.y, value.z); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;

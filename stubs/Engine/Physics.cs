@@ -131,20 +131,19 @@ namespace UnityEngine
         // Rests the body on a solid collider beneath it, level there.
         void Rest()
         {
-            foreach (var own in GetComponent<BoxCollider>() is BoxCollider box && box.enabled && !box.isTrigger ? new[] { box } : new BoxCollider[0])
+            var own = GetComponent<BoxCollider>();
+            if (own == null || !own.enabled || own.isTrigger) return;
+            var (min, max) = own.Bounds();
+            float middle = (min.y + max.y) / 2;
+            foreach (var ground in Physics.Boxes().Where(b => !b.isTrigger && b.attachedRigidbody == null))
             {
-                var (min, max) = own.Bounds();
-                float middle = (min.y + max.y) / 2;
-                foreach (var ground in Physics.Boxes().Where(b => !b.isTrigger && b.attachedRigidbody == null))
-                {
-                    var (gMin, gMax) = ground.Bounds();
-                    if (min.x > gMax.x || max.x < gMin.x || min.z > gMax.z || max.z < gMin.z || min.y >= gMax.y || middle < gMax.y) continue;
-                    transform.position += Vector3.up * (gMax.y - min.y);
-                    if (velocity.y < 0) velocity = new Vector3(velocity.x, 0, velocity.z);
-                    transform.rotation = Quaternion.Euler(0, transform.eulerAngles.y, 0);
-                    angularVelocity = new Vector3(0, angularVelocity.y, 0);
-                    (min, max) = own.Bounds();
-                }
+                var (gMin, gMax) = ground.Bounds();
+                if (min.x > gMax.x || max.x < gMin.x || min.z > gMax.z || max.z < gMin.z || min.y >= gMax.y || middle < gMax.y) continue;
+                transform.position += Vector3.up * (gMax.y - min.y);
+                if (velocity.y < 0) velocity = new Vector3(velocity.x, 0, velocity.z);
+                transform.rotation = Quaternion.Euler(0, transform.eulerAngles.y, 0);
+                angularVelocity = new Vector3(0, angularVelocity.y, 0);
+                (min, max) = own.Bounds();
             }
         }
     }
