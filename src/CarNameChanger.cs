@@ -93,8 +93,8 @@ public class CarNameChanger : NetworkBehaviour
     [ClientRpc]
     public void SendNamesClientRpc(ulong networkObjectId, NetworkObjectReference[] rfnre_, string names_)
     {
-        var car = GameObject.FindWithTag("car");
-        if (car.GetComponent<NetworkObject>().NetworkObjectId == networkObjectId)
+        var car = System.Array.Find(GameObject.FindGameObjectsWithTag("car"), c => c.GetComponent<NetworkObject>().IsOwner);
+        if (car != null && car.GetComponent<NetworkObject>().NetworkObjectId == networkObjectId)
         {
             List<string> names = JsonConvert.DeserializeObject<List<string>>(names_);
             

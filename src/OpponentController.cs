@@ -186,13 +186,12 @@ public class OpponentController : MonoBehaviour
                 GameObject.FindGameObjectWithTag("opponentSpawner").GetComponent<OpponentSpawner>().opponentsAlive.RemoveAt(index);
                 Die();
                 didIsAlive = true;
-            }
 
-
-            // In multi_ scenes, lowering Spawned lets the spawner create a replacement.
-            if (SceneManager.GetActiveScene().name.StartsWith("multi_"))
-            {
-                GameObject.FindGameObjectWithTag("opponentSpawner").GetComponent<OpponentSpawner>().Spawned -= 1;
+                // In multi_ scenes, lowering Spawned lets the spawner create a replacement.
+                if (SceneManager.GetActiveScene().name.StartsWith("multi_"))
+                {
+                    GameObject.FindGameObjectWithTag("opponentSpawner").GetComponent<OpponentSpawner>().Spawned -= 1;
+                }
             }
         }
 

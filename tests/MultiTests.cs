@@ -50,6 +50,15 @@ public class MultiTests : HostTest
         Get<CarNameChanger>("ClientIdentifier").SendNamesClientRpc(Car.GetComponent<NetworkObject>().NetworkObjectId,
             new NetworkObjectReference[] { Car }, "[\"car_x_player\"]");
         Assert.Equal("car_x_player", Car.name);
+
+        // Another player's car, spawned before the own one, is still tagged "car" in its first frame.
+        Run("press Pause", "click pauseRestart");
+        var other = Object.Instantiate(NetworkManager.Singleton.NetworkConfig.PlayerPrefab, Vector3.zero, Quaternion.identity);
+        Get<UnityEngine.UI.Button>("join").onClick.Invoke();
+        var own = GameObject.FindGameObjectsWithTag("car").Single(c => c != other);
+        Get<CarNameChanger>("ClientIdentifier").SendNamesClientRpc(own.GetComponent<NetworkObject>().NetworkObjectId,
+            new NetworkObjectReference[] { own }, "[\"car_y_player\"]");
+        Assert.Equal("car_y_player", own.name);
     }
 
     [Fact]
@@ -140,6 +149,14 @@ public class MultiTests : HostTest
         Run("wait 2");
         Assert.False(dead);
         Assert.Equal(2, Spawner.opponentsAlive.Count);
+
+        // A dead opponent that is not in the alive list leaves the count alone.
+        var stray = Spawner.opponentsAlive[0];
+        Spawner.opponentsAlive.RemoveAt(0);
+        stray.GetComponentsInChildren<OpponentController>().Single().isAlive = false;
+        Run("wait 0.2");
+        Assert.Equal(2, Spawner.Spawned);
+        Assert.Single(Spawner.opponentsAlive);
     }
 
     [Fact]

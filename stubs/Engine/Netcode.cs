@@ -46,6 +46,7 @@ namespace Unity.Netcode
         public ulong NetworkObjectId { get; private set; }
         public ulong OwnerClientId { get; private set; }
         public bool IsSpawned { get; private set; }
+        public bool IsOwner => IsSpawned && OwnerClientId == NetworkManager.LocalClientId;
 
         public void Spawn() => SpawnWithOwnership(NetworkManager.ServerClientId);
 
