@@ -397,9 +397,8 @@ public class CarController : MonoBehaviour
             {
                 if (LeftRearCollider.GetGroundHit(out leftHit) || RightRearCollider.GetGroundHit(out rightHit) || LeftFrontCollider.GetGroundHit(out leftHit2) || RightFrontCollider.GetGroundHit(out rightHit2))
                 {
-                    // Exact compare against 1 assumes maxJumpCooldown is 1; with any other maximum
-                    // the jump never fires.
-                    if (jumpCooldown == 1)
+                    // The cooldown is clamped to its maximum once full, so an exact compare works.
+                    if (jumpCooldown == maxJumpCooldown)
                     {
                         Vector3 jumpVector = transform.up * jumpForce;
                         rb.AddForce(jumpVector, ForceMode.Impulse);
@@ -485,8 +484,8 @@ public class CarController : MonoBehaviour
             // Shoot rocket
             if (shoot)
             {
-                // Like the jump, firing requires the cooldown to be exactly 1.
-                if (rocketCooldown == 1)
+                // Like the jump, firing requires a full cooldown.
+                if (rocketCooldown == maxRocketCooldown)
                 {
                     if (SceneManager.GetActiveScene().name.StartsWith("multi_"))
                     {
@@ -566,7 +565,7 @@ public class CarController : MonoBehaviour
 
         // Update UI elements
         boostBar.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 150 * boostFuel);
-        healthBar.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 336.93f * (health / 100));
+        healthBar.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 336.93f * (health / maxHealth));
 
         // UI display health
         healthTxt.SetText((Mathf.RoundToInt(health)).ToString());
@@ -581,7 +580,7 @@ public class CarController : MonoBehaviour
             maxSteerAngle = 0;
 
             // Die timer
-            currentDieTime -= timeSlowRate * Time.fixedDeltaTime;
+            currentDieTime -= timeSlowRate * Time.unscaledDeltaTime;
             if (currentDieTime > 0)
             {
                 Time.timeScale = currentDieTime;
@@ -629,7 +628,7 @@ public class CarController : MonoBehaviour
         coinTxt.SetText(Mathf.RoundToInt(coins).ToString() + " Coins");
 
         // Rocket Icon
-        if (rocketCooldown == 1)
+        if (rocketCooldown == maxRocketCooldown)
         {
             rocketIcon.SetActive(true);
         }
@@ -639,7 +638,7 @@ public class CarController : MonoBehaviour
         }
 
         // Jump Icon
-        if (jumpCooldown == 1)
+        if (jumpCooldown == maxJumpCooldown)
         {
             jumpIcon.SetActive(true);
         }

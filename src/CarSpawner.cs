@@ -67,7 +67,7 @@ public class CarSpawner : NetworkBehaviour
 
                             if (infoPanel != null)
                             {
-                                infoPanel.transform.Find("spawning").gameObject.SetActive(true);
+                                infoPanel.transform.Find("spawning").gameObject.SetActive(false);
                                 infoPanel.SetActive(false);
                             }
 

@@ -38,7 +38,7 @@ public class Login : MonoBehaviour
         form.AddField("username", username);
         form.AddField("password", password);
 
-        UnityWebRequest request = UnityWebRequest.Post("https://game-portal.example/auth/util/requesttoken.php", form);
+        using UnityWebRequest request = UnityWebRequest.Post("https://game-portal.example/auth/util/requesttoken.php", form);
         yield return request.SendWebRequest();
 
         if (request.result != UnityWebRequest.Result.Success)
@@ -101,7 +101,7 @@ public class Login : MonoBehaviour
 
         string uri = "https://game-portal.example/auth/util/getavatar.php?" + username;
 
-        UnityWebRequest www = UnityWebRequest.Get(uri);
+        using UnityWebRequest www = UnityWebRequest.Get(uri);
 
         yield return www.SendWebRequest();
 
@@ -116,7 +116,7 @@ public class Login : MonoBehaviour
             PlayerPrefs.SetString("avatar", imageUrl);
             PlayerPrefs.Save();
 
-            UnityWebRequest imageRequest = UnityWebRequestTexture.GetTexture(imageUrl);
+            using UnityWebRequest imageRequest = UnityWebRequestTexture.GetTexture(imageUrl);
 
             yield return imageRequest.SendWebRequest();
 
@@ -143,7 +143,7 @@ public class Login : MonoBehaviour
         WWWForm form = new WWWForm();
         form.AddField("token", PlayerPrefs.GetString("token"));
 
-        UnityWebRequest request = UnityWebRequest.Post("https://game-portal.example/auth/util/checktoken.php", form);
+        using UnityWebRequest request = UnityWebRequest.Post("https://game-portal.example/auth/util/checktoken.php", form);
         yield return request.SendWebRequest();
 
         if (request.result != UnityWebRequest.Result.Success)

@@ -83,7 +83,7 @@ public class NameTag : MonoBehaviour
 
     IEnumerator SetAvatarToUrl(string avatarUrl)
     {
-        UnityWebRequest www = UnityWebRequestTexture.GetTexture(avatarUrl);
+        using UnityWebRequest www = UnityWebRequestTexture.GetTexture(avatarUrl);
         yield return www.SendWebRequest();
 
         if (www.result != UnityWebRequest.Result.Success)

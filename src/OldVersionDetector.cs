@@ -12,7 +12,7 @@ public class OldVersionDetector : MonoBehaviour
 
     IEnumerator Start()
     {
-        UnityWebRequest www = UnityWebRequest.Get(versionUrl);
+        using UnityWebRequest www = UnityWebRequest.Get(versionUrl);
         yield return www.SendWebRequest();
 
         // On a failed check neither panel is toggled, so both keep their scene state.

@@ -133,6 +133,6 @@ public class OpponentSpawner : NetworkBehaviour
 
         string txtFileContent = System.IO.File.ReadAllText(opponentsConfigFilePath);
 
-        return txtFileContent ?? defaultValue;
+        return string.IsNullOrWhiteSpace(txtFileContent) ? defaultValue : txtFileContent;
     }
 }

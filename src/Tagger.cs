@@ -72,7 +72,7 @@ public class Tagger : MonoBehaviour
         
         string url = "https://avatars.example/auth/util/getavatar.php?" + System.Uri.EscapeDataString(username);
         
-        UnityWebRequest www = UnityWebRequest.Get(url);
+        using UnityWebRequest www = UnityWebRequest.Get(url);
         yield return www.SendWebRequest();
 
         if (www.result != UnityWebRequest.Result.Success)

@@ -20,9 +20,9 @@ public class blastCreator : MonoBehaviour
 
     void Awake()
     {
-        volume = PlayerPrefs.GetInt("master_volume");
+        volume = PlayerPrefs.GetInt("master_volume", volume);
         Debug.Log("Sound at " + volume);
-        AudioSource.PlayClipAtPoint(explosion, transform.position,volume*1000);
+        AudioSource.PlayClipAtPoint(explosion, transform.position,volume / 100f);
         Collider[] colliders = Physics.OverlapSphere(transform.position, blastRadius);
 
         shooterName = transform.parent.gameObject.GetComponent<rocketController>().shooterName;

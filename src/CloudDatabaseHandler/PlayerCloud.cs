@@ -222,9 +222,10 @@ namespace CloudDatabaseHandler
 
         public static bool Exists(string key) // does the key exist? this function also checks players authenticity, so even if the key is not available, can can safely see whether cloud data is available or not
         {
-            // Only this exact reply means absent. Any other reply, including the empty string Get
-            // returns on failure, counts as existing.
-            if (Get(key) == "finish(no found)")
+            // This exact reply, or the empty string Get returns on failure, means absent. Any other
+            // reply counts as existing.
+            var reply = Get(key);
+            if (reply == "finish(no found)" || reply == "")
             {
                 return false;
             }

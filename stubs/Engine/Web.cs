@@ -33,7 +33,7 @@ namespace UnityEngine.Networking
         public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, HttpMethod.Get, null) { downloadHandler = new DownloadHandlerTexture() };
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -72,6 +72,8 @@ namespace UnityEngine.Networking
             registered = true;
             foreach (var host in new[] { "game-portal", "cloud", "avatars" }) WebRequest.RegisterPrefix($"https://{host}.example/", new Redirect());
         }
+
+        public void Dispose() => downloadHandler = null;
 
         // Runs at once; the coroutine that yields it goes on next frame.
         public UnityWebRequestAsyncOperation SendWebRequest()
