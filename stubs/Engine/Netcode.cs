@@ -75,7 +75,7 @@ namespace Unity.Netcode
         public NetworkManager NetworkManager => NetworkManager.Singleton;
         bool Spawned => NetworkObject is NetworkObject no && no.IsSpawned && IsClient;
         public bool IsClient => NetworkManager.Singleton && NetworkManager.Singleton.IsListening;
-        public bool IsOwner => Spawned && NetworkObject.OwnerClientId == NetworkManager.LocalClientId;
+        public bool IsOwner => Spawned && NetworkObject.IsOwner;
         public bool IsServer => Spawned && !IsOwner;
         public virtual void OnNetworkSpawn() { }
     }
