@@ -37,6 +37,6 @@ public class AudioSourceAtVolume : MonoBehaviour
         
         // Stored volume runs 0 to 100, and a missing key means 100. A stored 80 with divider 2
         // gives 80 / 2 / 100 = 0.4.
-        audioSource.volume = (((float)defaultVolume / divider)) / 100.0f;
+        audioSource.volume = defaultVolume / divider / 100.0f;
     }
 }

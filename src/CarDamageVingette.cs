@@ -13,10 +13,9 @@ public class CarDamageVingette : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        PostProcessVolume vg = GameObject.FindWithTag("MainCamera").GetComponent<PostProcessVolume>();
-        volume = vg;
+        volume = GameObject.FindWithTag("MainCamera").GetComponent<PostProcessVolume>();
 
-        volume.profile.TryGetSettings(out this.vg);
+        volume.profile.TryGetSettings(out vg);
     }
 
     // Update is called once per frame

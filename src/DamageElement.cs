@@ -22,7 +22,7 @@ public class DamageElement : MonoBehaviour
     {
         car = GameObject.FindGameObjectWithTag("car");
 
-        if ((bool)car)
+        if (car)
         {
             cc = car.GetComponent<CarController>();
         }
@@ -38,7 +38,7 @@ public class DamageElement : MonoBehaviour
         {
             car = GameObject.FindWithTag("car");
 
-            if ((bool)car)
+            if (car)
             {
                 cc = car.GetComponent<CarController>();
                 carSet = true;
@@ -49,7 +49,7 @@ public class DamageElement : MonoBehaviour
     void OnTriggerEnter(Collider other)
     {
         // Nothing fires until both the car and its CarController are found.
-        if ((bool)car && (bool)cc)
+        if (car && cc)
         {
             // Order: any-hit events first, then car-hit events, then damage and proper-hit events.
             foreach (var methodToCall in onAnyHitMethods)

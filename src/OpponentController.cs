@@ -235,7 +235,7 @@ public class OpponentController : MonoBehaviour
             {
                 currentTransparency = 0f;
                 // In single scenes the object stays; only its body is hidden.
-                carBody.SetActive(value: false);
+                carBody.SetActive(false);
 
                 // destroy
                 if (SceneManager.GetActiveScene().name.StartsWith("multi_"))

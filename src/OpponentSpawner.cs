@@ -54,7 +54,7 @@ public class OpponentSpawner : NetworkBehaviour
                     Spawned += 1;
 
                     GameObject opponentPrefab = opponents[Random.Range(0, opponents.Count)];
-                    GameObject opponent = Object.Instantiate(opponentPrefab, spawnPosition, Quaternion.identity, base.transform);
+                    GameObject opponent = Object.Instantiate(opponentPrefab, spawnPosition, Quaternion.identity, transform);
                     opponent.name = "opponent_" + opponentPrefab.name + "_" + Spawned;
                     opponentsAlive.Add(opponent);
 

@@ -10,7 +10,7 @@ public class UploadColour : MonoBehaviour
     public void uploadColour()
     {
         // Saves the label text as is, and CarColourSetter parses it back as an HTML colour.
-        CloudDatabaseHandler.PlayerCloud.SetString("colour", hexColour.text.ToString());
+        CloudDatabaseHandler.PlayerCloud.SetString("colour", hexColour.text);
         
     }
 }

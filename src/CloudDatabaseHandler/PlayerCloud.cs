@@ -20,7 +20,7 @@ namespace CloudDatabaseHandler
             var form = new Dictionary<string, string>
             {
                 { "token", PlayerPrefs.GetString("token") },
-                { "key", key.ToString() },
+                { "key", key },
                 { "game", "scraprally" }
             };
 
@@ -76,9 +76,9 @@ namespace CloudDatabaseHandler
             var form = new Dictionary<string, string>
             {
                 { "token", PlayerPrefs.GetString("token") },
-                { "key", key.ToString() },
-                { "value", value.ToString() },
-                { "type", type.ToString() },
+                { "key", key },
+                { "value", value },
+                { "type", type },
                 { "game", "scraprally" }
             };
 
@@ -200,7 +200,7 @@ namespace CloudDatabaseHandler
 
         public static string GetString(string key) // return string stored in key value
         {
-            return Get(key).ToString();
+            return Get(key);
         }
 
         public static string SetInt(string key, int value) // set key's value into an int
@@ -217,7 +217,7 @@ namespace CloudDatabaseHandler
 
         public static string SetString(string key, string value) // set key's value into a string
         {
-            return Set(key, value.ToString(), "string");
+            return Set(key, value, "string");
         }
 
         public static bool Exists(string key) // does the key exist? this function also checks players authenticity, so even if the key is not available, can can safely see whether cloud data is available or not
