@@ -216,24 +216,24 @@ public class CarController : MonoBehaviour
         // Rotate while on the ground
         if (LeftRearCollider.GetGroundHit(out WheelHit leftHit) || RightRearCollider.GetGroundHit(out WheelHit rightHit) || LeftFrontCollider.GetGroundHit(out WheelHit leftHit2) || RightFrontCollider.GetGroundHit(out WheelHit rightHit2))
         {
-            Vector3 driftTorqueVector = transform.forward * horizontalInput * groundSpeed * Time.fixedDeltaTime * groundTorque;
-            rb.AddTorque(driftTorqueVector, ForceMode.Impulse);
+            Vector3 rollTorqueVector = transform.forward * horizontalInput * groundSpeed * Time.fixedDeltaTime * groundTorque;
+            rb.AddTorque(rollTorqueVector, ForceMode.Impulse);
 
             // On the ground pitch follows vertical input, in the air it is inverted, so landing
             // attitude is controlled the other way round.
-            Vector3 driftTorqueVector2 = transform.right * verticalInput * groundSpeed * Time.fixedDeltaTime * groundTorque;
-            rb.AddTorque(driftTorqueVector2, ForceMode.Impulse);
+            Vector3 pitchTorqueVector = transform.right * verticalInput * groundSpeed * Time.fixedDeltaTime * groundTorque;
+            rb.AddTorque(pitchTorqueVector, ForceMode.Impulse);
         }
         else // Rotate while in the air (for landing)
         {
-            Vector3 driftTorqueVector = transform.forward * horizontalInput * airSpeed * Time.fixedDeltaTime * airTorque;
-            rb.AddTorque(driftTorqueVector, ForceMode.Impulse);
+            Vector3 rollTorqueVector = transform.forward * horizontalInput * airSpeed * Time.fixedDeltaTime * airTorque;
+            rb.AddTorque(rollTorqueVector, ForceMode.Impulse);
 
-            Vector3 driftTorqueVector2 = transform.right * -verticalInput * airSpeed * Time.fixedDeltaTime * airTorque;
-            rb.AddTorque(driftTorqueVector2, ForceMode.Impulse);
+            Vector3 pitchTorqueVector = transform.right * -verticalInput * airSpeed * Time.fixedDeltaTime * airTorque;
+            rb.AddTorque(pitchTorqueVector, ForceMode.Impulse);
 
-            Vector3 driftTorqueVector3 = transform.up * yaw * airSpeed * Time.fixedDeltaTime * airTorque;
-            rb.AddTorque(driftTorqueVector3, ForceMode.Impulse);
+            Vector3 yawTorqueVector = transform.up * yaw * airSpeed * Time.fixedDeltaTime * airTorque;
+            rb.AddTorque(yawTorqueVector, ForceMode.Impulse);
         }
     }
 
@@ -647,10 +647,10 @@ public class CarController : MonoBehaviour
             jumpIcon.SetActive(false);
         }
 
-        var main2 = damageSmoke.main;
-        Color c2 = main2.startColor.color;
-        c2.a = 1 - (health / maxHealth);
-        main2.startColor = c2;
+        var smokeMain = damageSmoke.main;
+        Color smokeColour = smokeMain.startColor.color;
+        smokeColour.a = 1 - (health / maxHealth);
+        smokeMain.startColor = smokeColour;
 
         // Update multiplayer world
         if (SceneManager.GetActiveScene().name.StartsWith("multi_"))

@@ -34,12 +34,12 @@ public class CarNameChanger : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void ChangeNameServerRpc(NetworkObjectReference rObj, string seed, string username)
+    public void ChangeNameServerRpc(NetworkObjectReference carReference, string seed, string username)
     {
         var nameLength = 100;
         var letterSet = "abcdefghijklmnopqrstuvwxyz0123456789";
-        var rfnre = (GameObject)rObj;
-        if (rfnre)
+        var car = (GameObject)carReference;
+        if (car)
         {
             var prng = new System.Random(seed.GetHashCode());
             
@@ -52,69 +52,69 @@ public class CarNameChanger : NetworkBehaviour
             
             var randomName = new string(name);
             var finalName = "car_" + randomName + "_" + username;
-            rfnre.name = finalName;
+            car.name = finalName;
 
-            string cIDsName = "ClientIdentifier";
+            string clientIdentifierTag = "ClientIdentifier";
 
             GameObject
-                .FindWithTag(cIDsName)
+                .FindWithTag(clientIdentifierTag)
                 .GetComponent<CarNameChanger>()
-                .clientIDs.Add(rfnre);
+                .clientIDs.Add(car);
             
-            var cIDs = new List<NetworkObjectReference>();
-            foreach (GameObject element in GameObject.FindWithTag(cIDsName).GetComponent<CarNameChanger>().clientIDs)
+            var carReferences = new List<NetworkObjectReference>();
+            foreach (GameObject element in GameObject.FindWithTag(clientIdentifierTag).GetComponent<CarNameChanger>().clientIDs)
             {
-                cIDs.Add(element);
+                carReferences.Add(element);
             }
 
-            var dnames = new List<string>();
-            foreach (GameObject element in GameObject.FindWithTag(cIDsName).GetComponent<CarNameChanger>().clientIDs)
+            var carNames = new List<string>();
+            foreach (GameObject element in GameObject.FindWithTag(clientIdentifierTag).GetComponent<CarNameChanger>().clientIDs)
             {
-                dnames.Add(element.name);
+                carNames.Add(element.name);
             }
 
-            GameObject.FindWithTag(cIDsName)
+            GameObject.FindWithTag(clientIdentifierTag)
                 .GetComponent<CarNameChanger>()
-                .SendNamesClientRpc(rfnre.GetComponent<NetworkObject>().NetworkObjectId, cIDs.ToArray(), JsonConvert.SerializeObject(dnames));
-            ChangeNameClientRpc(rfnre, finalName);
+                .SendNamesClientRpc(car.GetComponent<NetworkObject>().NetworkObjectId, carReferences.ToArray(), JsonConvert.SerializeObject(carNames));
+            ChangeNameClientRpc(car, finalName);
         }
     }
     
     [ClientRpc]
-    public void ChangeNameClientRpc(NetworkObjectReference rObj, string name)
+    public void ChangeNameClientRpc(NetworkObjectReference carReference, string name)
     {
-        var rfnre = (GameObject)rObj;
-        if (rfnre)
+        var car = (GameObject)carReference;
+        if (car)
         {
-            rfnre.name = name;
+            car.name = name;
         }
     }
 
     [ClientRpc]
-    public void SendNamesClientRpc(ulong networkObjectId, NetworkObjectReference[] rfnre_, string names_)
+    public void SendNamesClientRpc(ulong networkObjectId, NetworkObjectReference[] carReferences, string namesJson)
     {
         var car = System.Array.Find(GameObject.FindGameObjectsWithTag("car"), c => c.GetComponent<NetworkObject>().IsOwner);
         if (car != null && car.GetComponent<NetworkObject>().NetworkObjectId == networkObjectId)
         {
-            List<string> names = JsonConvert.DeserializeObject<List<string>>(names_);
+            List<string> names = JsonConvert.DeserializeObject<List<string>>(namesJson);
             
-            var rfnre = new List<NetworkObjectReference>(rfnre_);
-            PullNames(rfnre, names);
+            var references = new List<NetworkObjectReference>(carReferences);
+            PullNames(references, names);
         }
     }
 
-    public void PullNames(List<NetworkObjectReference> rfnre, List<string> names)
+    public void PullNames(List<NetworkObjectReference> carReferences, List<string> names)
     {
-        if (rfnre.Count == names.Count)
+        if (carReferences.Count == names.Count)
         {
-            var rfne = new List<GameObject>();
-            foreach (NetworkObjectReference element in rfnre)
+            var cars = new List<GameObject>();
+            foreach (NetworkObjectReference element in carReferences)
             {
-                rfne.Add(element);
+                cars.Add(element);
             }
-            for (var i = 0; i <= rfnre.Count - 1;i++)
+            for (var i = 0; i <= carReferences.Count - 1;i++)
             {
-                rfne[i].name = names[i];
+                cars[i].name = names[i];
             }
         }
     }

@@ -38,7 +38,7 @@ public class OpponentController : MonoBehaviour
     [SerializeField] private Transform[] pathTransforms;
 
     // die
-    private bool didIsAlive;
+    private bool deathHandled;
     [SerializeField] private GameObject disableThis;
     private Rigidbody rb;
     public float currentTransparency = 1f;
@@ -175,9 +175,9 @@ public class OpponentController : MonoBehaviour
 
         currentNode = nodes.Count - 1;
 
-        // didIsAlive makes the death run once. While this opponent is not found in opponentsAlive,
+        // deathHandled makes the death run once. While this opponent is not found in opponentsAlive,
         // the block repeats every frame.
-        if (!isAlive && !didIsAlive && GameObject.FindGameObjectWithTag("opponentSpawner").GetComponent<OpponentSpawner>().opponentsAlive.Count != 0)
+        if (!isAlive && !deathHandled && GameObject.FindGameObjectWithTag("opponentSpawner").GetComponent<OpponentSpawner>().opponentsAlive.Count != 0)
         {
             int index = GameObject.FindGameObjectWithTag("opponentSpawner").GetComponent<OpponentSpawner>().opponentsAlive.FindIndex(obj => obj == disableThis);
 
@@ -185,7 +185,7 @@ public class OpponentController : MonoBehaviour
             {
                 GameObject.FindGameObjectWithTag("opponentSpawner").GetComponent<OpponentSpawner>().opponentsAlive.RemoveAt(index);
                 Die();
-                didIsAlive = true;
+                deathHandled = true;
 
                 // In multi_ scenes, lowering Spawned lets the spawner create a replacement.
                 if (SceneManager.GetActiveScene().name.StartsWith("multi_"))

@@ -8,7 +8,7 @@ public class PowerUps : MonoBehaviour
 {
     private Button airplane;
     
-    private bool airplane_ = false;
+    private bool airplaneActive = false;
     public bool _airplane_ = false;
     
     private void Start()
@@ -24,20 +24,20 @@ public class PowerUps : MonoBehaviour
 
     private void Airplane()
     {
-        airplane_ = true;
+        airplaneActive = true;
         _airplane_ = false;
-        StartCoroutine(_airplane());
+        StartCoroutine(AirplaneTimer());
     }
 
-    private IEnumerator _airplane()
+    private IEnumerator AirplaneTimer()
     {
         yield return new WaitForSeconds(30);
-        airplane_ = false;
+        airplaneActive = false;
     }
 
     private void Update()
     {
-        if (airplane_)
+        if (airplaneActive)
         {
             GetComponent<CarController>().boostFuel = 0.25f;
             GetComponent<Rigidbody>().AddForce(Vector3.up * 5000 * Time.deltaTime, ForceMode.Impulse);
