@@ -536,7 +536,7 @@ public class CarController : MonoBehaviour
         float raycastDistance = 0.5f; // Adjust the value based on your vehicle's dimensions
 
         {
-            Vector3 rayDirection = new Vector3(0, -1);
+            Vector3 rayDirection = Vector3.down;
             if (Physics.Raycast(transform.position, rayDirection, out hit, raycastDistance))
             {
                 isGrounded = true;

@@ -162,7 +162,7 @@ public class OpponentController : MonoBehaviour
         RaycastHit hit;
         float distance = 0.5f;
         // Grounded means some collider lies within 0.5 units straight below the pivot.
-        Vector3 dir = new Vector3(0, -1);
+        Vector3 dir = Vector3.down;
 
         if (Physics.Raycast(transform.position, dir, out hit, distance))
         {
